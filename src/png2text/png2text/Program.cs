@@ -52,7 +52,7 @@ namespace png2text
             }
             else
             {
-                outputFilename = folderName + @"\pngtotxt.txt";
+                outputFilename = Path.Combine(folderName, "pngtotxt.txt");
             }
 
             if(Directory.Exists(folderName))
