@@ -1,5 +1,5 @@
-// Stands in for the Tesseract NuGet package, which no registry here serves: only the members
-// png2text calls, handing the OCR on to libtesseract.so.5 through Tesseract's C API.
+// Stands in for the Tesseract NuGet package, not served here: only the members png2text
+// calls, handing the OCR on to libtesseract.so.5 through Tesseract's C API.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -11,7 +11,7 @@ namespace Tesseract
 
     public enum PageSegMode { Auto = 3 }
 
-    public class TesseractEngine
+    public class TesseractEngine : IDisposable
     {
         const string Lib = "libtesseract.so.5";
         [DllImport(Lib)] static extern IntPtr TessBaseAPICreate();
@@ -20,6 +20,7 @@ namespace Tesseract
         [DllImport(Lib)] static extern void TessBaseAPISetImage(IntPtr api, byte[] data, int width, int height, int bytesPerPixel, int bytesPerLine);
         [DllImport(Lib)] static extern IntPtr TessBaseAPIGetUTF8Text(IntPtr api);
         [DllImport(Lib)] static extern void TessDeleteText(IntPtr text);
+        [DllImport(Lib)] static extern void TessBaseAPIDelete(IntPtr api);
 
         readonly IntPtr api = TessBaseAPICreate();
 
@@ -51,6 +52,8 @@ namespace Tesseract
             TessDeleteText(text);
             return page;
         }
+
+        public void Dispose() => TessBaseAPIDelete(api);
     }
 
     public class Page

@@ -29,7 +29,7 @@ namespace png2text
                 return;
             }
 
-            TesseractEngine engine;
+            TesseractEngine engine = null;
             string folderName = "";
             string outputFilename = "";
             int countProcessedImages = 0;
@@ -67,7 +67,8 @@ namespace png2text
 						engine = new TesseractEngine(@"./tessdata", "eng", Tesseract.EngineMode.Default);			
 						var fn = Path.GetFileNameWithoutExtension(filename);
 						sb.AppendLine($"<png{fn}>");
-						sb.AppendLine( engine.Process(new Bitmap(filename), PageSegMode.Auto).GetText() );
+						using (var image = new Bitmap(filename))
+							sb.AppendLine( engine.Process(image, PageSegMode.Auto).GetText() );
 						sb.AppendLine($"</png{fn}>");
 
 						File.AppendAllText(outputFilename, sb.ToString());
@@ -77,6 +78,7 @@ namespace png2text
 						countProcessedImages++;
                         Console.WriteLine($"Processed image: {countProcessedImages}"); 
 						sb.Clear();
+						engine?.Dispose();
 						engine = null;
 					}
 				}
