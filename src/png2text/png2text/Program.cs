@@ -11,7 +11,7 @@ namespace png2text
     {
         static string[] GetPNGFilesFromFolder(string folderName)
         {
-            return Directory.GetFiles(folderName, "*.png", SearchOption.AllDirectories).ToArray();
+            return Directory.GetFiles(folderName, "*.png", SearchOption.AllDirectories);
         }
 
         static void Main(string[] args)
