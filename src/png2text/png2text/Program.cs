@@ -64,7 +64,7 @@ namespace png2text
 				{
 					try
 					{
-						engine = new TesseractEngine(@"./tessdata", "eng", Tesseract.EngineMode.Default);			
+						engine = new TesseractEngine(@"./tessdata", "eng", EngineMode.Default);			
 						var fn = Path.GetFileNameWithoutExtension(filename);
 						sb.AppendLine($"<png{fn}>");
 						using (var image = new Bitmap(filename))
